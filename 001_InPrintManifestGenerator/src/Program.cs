@@ -1,0 +1,29 @@
+using System;
+using Microsoft.Win32;
+using System.Threading;
+
+namespace InPrintManifestGenerator
+{
+    class Program
+    {
+        static int Main()
+        {
+            try
+            {
+                Console.WriteLine("Generating manifest...");
+                // The constructor does all the work: it reads the registry and writes the manifest
+                // file.
+                ManifestGenerator myManifesrt = new ManifestGenerator();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+                // Keeps the error message on screen for ten seconds before the program carries on.
+                Thread.Sleep(10000);
+            }
+            Console.WriteLine("done");
+            // Always returns 0, even when an exception was caught.
+            return 0;
+        }
+    }
+}

@@ -86,7 +86,7 @@ generator_without_key_writes_empty_paths() {
 generator_reports_unwritable_manifest() {
   mkdir -p "$tmp/locked/wd/directories.xml"
   run locked "$generator"
-  [ $rc = 0 ] && [[ $out == $'Generating manifest...\n'*"directories.xml"*$'\ndone' ]]
+  [ $rc = 1 ] && [[ $out == $'Generating manifest...\n'*"directories.xml"*$'\ndone' ]]
 }
 
 activator_starts_program() {

@@ -128,6 +128,8 @@ namespace InPrintManifestGenerator
             m_AlveniaPictures = getRegistryValue(baseKey, "AlveniaPictures");
             m_WordlistImagesMyPics1 = getRegistryValue(baseKey, "ResDir3");
             m_WordlistImagesMyPics2 = getRegistryValue(baseKey, "ResDir4");
+            if (baseKey != null)
+                baseKey.Close();
         }
 
         private void checkForKnownPaths()
@@ -182,7 +184,8 @@ namespace InPrintManifestGenerator
         /// </summary>
         public static string SpecialFolder(int CSIDL)
         {
-            StringBuilder sPath = new StringBuilder();
+            // SHGetFolderPath writes up to MAX_PATH (260) characters.
+            StringBuilder sPath = new StringBuilder(260);
             SHGetFolderPath(IntPtr.Zero, CSIDL, IntPtr.Zero, 0, sPath);
             return sPath.ToString();
         }

@@ -8,6 +8,7 @@ namespace InPrintManifestGenerator
     {
         static int Main()
         {
+            int exitCode = 0;
             try
             {
                 Console.WriteLine("Generating manifest...");
@@ -20,10 +21,11 @@ namespace InPrintManifestGenerator
                 Console.WriteLine(e.Message);
                 // Keeps the error message on screen for ten seconds before the program carries on.
                 Thread.Sleep(10000);
+                exitCode = 1;
             }
             Console.WriteLine("done");
-            // Always returns 0, even when an exception was caught.
-            return 0;
+            // Returns 1 when an exception was caught, else 0.
+            return exitCode;
         }
     }
 }

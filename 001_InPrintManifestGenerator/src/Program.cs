@@ -14,7 +14,7 @@ namespace InPrintManifestGenerator
                 Console.WriteLine("Generating manifest...");
                 // The constructor does all the work: it reads the registry and writes the manifest
                 // file.
-                ManifestGenerator myManifesrt = new ManifestGenerator();
+                ManifestGenerator myManifest = new ManifestGenerator();
             }
             catch (Exception e)
             {

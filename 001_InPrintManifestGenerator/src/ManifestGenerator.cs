@@ -82,17 +82,17 @@ namespace InPrintManifestGenerator
             sharedDocuments.AppendChild(sharedDocumentsVal);
             XmlText lcFilesVal = doc.CreateTextNode(m_CommonCommunicateFolder);
             legacyCommunicateFiles.AppendChild(lcFilesVal);
-            XmlText lwMyPics1Val = doc.CreateTextNode(m_WordlistImagesMyPics1);
-            legacyAlveniaMyPics1.AppendChild(lwMyPics1Val);
-            XmlText lwMyPics2Val = doc.CreateTextNode(m_WordlistImagesMyPics2);
-            legacyAlveniaMyPics2.AppendChild(lwMyPics2Val);
+            XmlText legacyAlveniaMyPics1Val = doc.CreateTextNode(m_WordlistImagesMyPics1);
+            legacyAlveniaMyPics1.AppendChild(legacyAlveniaMyPics1Val);
+            XmlText legacyAlveniaMyPics2Val = doc.CreateTextNode(m_WordlistImagesMyPics2);
+            legacyAlveniaMyPics2.AppendChild(legacyAlveniaMyPics2Val);
             XmlText pfilesVal = doc.CreateTextNode(m_ProgramFiles);
             programFiles.AppendChild(pfilesVal);
             // This is a literal placeholder written as is and not resolved here.
             XmlText pfilesrootVal = doc.CreateTextNode("$(ProgramFiles)/");
             programFilesRoot.AppendChild(pfilesrootVal);
-            XmlText wgitPicVal = doc.CreateTextNode(m_AlveniaPictures);
-            alveniaPictures.AppendChild(wgitPicVal);
+            XmlText alveniaPicturesVal = doc.CreateTextNode(m_AlveniaPictures);
+            alveniaPictures.AppendChild(alveniaPicturesVal);
             XmlText widResourcesVal = doc.CreateTextNode(m_WidResources);
             widResources.AppendChild(widResourcesVal);
             // For example, a program folder of "C:\P" gives "C:\P\Language Databases\Interface

@@ -172,8 +172,7 @@ namespace InPrintManifestGenerator
         /// </summary>
         RegistryKey GetKey(string pathToKey)
         {
-            RegistryKey localMachine = Registry.LocalMachine;
-            return localMachine.OpenSubKey(pathToKey, false);
+            return Registry.LocalMachine.OpenSubKey(pathToKey, false);
         }
 
         [DllImport("shell32.dll")]

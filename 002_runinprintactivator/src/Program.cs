@@ -57,11 +57,9 @@ namespace run_inprint_activator {
         public static RegistryKey GetKey(string pathToKey)
         {
             // Calling the OpenSubKey method as follows retrieves a read-only registry key because the writable parameter is set to false.
-            RegistryKey key;
             // Opened read-only from HKEY_LOCAL_MACHINE; returns null when the subkey does not
             // exist, which KeyExists turns into exit code 1.
-            key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(pathToKey, false);
-            return key;
+            return Registry.LocalMachine.OpenSubKey(pathToKey, false);
         }
 
     }
